@@ -542,10 +542,11 @@ public class MonsterCatchManager : MonoBehaviour {
 		//ver si puede hacer attaques especiales
 		foreach (MonsterSkill s in skills) {
 
-			// A skill is skipped when it is disabled or blocked, when too little HP has been lost,
-			// or when HP is below its disable threshold. It is also skipped when the chance roll
-			// fails. Every remaining skill in the shuffled order fires, one after another.
-			if (s.effect == EffectType.None || !monster.canUseEffect(s.effect) || (1.0f - monster.hpBar.factor()) < s.activeHPLoss || monster.hpBar.factor() < s.disableHP || UnityEngine.Random.value > s.chance){
+			// A skill is skipped when it is disabled or blocked, when it is still cooling down, when
+			// too little HP has been lost, or when HP is below its disable threshold. It is also
+			// skipped when the chance roll fails. Every remaining skill in the shuffled order fires,
+			// one after another.
+			if (s.effect == EffectType.None || !monster.canUseEffect(s.effect) || monsterSpellCooldown[s.effect.ToString()] > 0 || (1.0f - monster.hpBar.factor()) < s.activeHPLoss || monster.hpBar.factor() < s.disableHP || UnityEngine.Random.value > s.chance){
 				continue;
 			}
 
@@ -684,10 +685,9 @@ public class MonsterCatchManager : MonoBehaviour {
 
 		//set
 		actions.Enqueue(action);
-		// The action has already been queued locally as the sender's view. Inverting it after that
-		// point makes the peer apply it from its own side. The queued object is the same instance,
-		// so the queue sees the flip too. The Update loop dequeues only on a later frame, after
-		// this flip has been made.
+		// The action has already been queued locally as the sender's view. BattleAction is a value
+		// type, so the queue keeps its own copy and only the copy sent to the peer is inverted,
+		// which makes the peer apply it from its own side.
 		action.isSelf = !action.isSelf;
 		if (MultiplayerBattleManager.instance.active){
 			//de forma especial, si vuelvo a enviar se va a invertir, dejar asi

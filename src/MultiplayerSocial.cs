@@ -510,9 +510,9 @@ public class MultiplayerSocial : MonoBehaviour
     {
         if (loading)
         {
-            if (loginAction != null)
+            if (action != null)
             {
-                loginAction(false);
+                action(false);
             }
             return;
         }
@@ -693,12 +693,14 @@ public class MultiplayerSocial : MonoBehaviour
             dbRef.Child("data_src").SetValueAsync(info.data_src),
             dbRef.Child("device").SetValueAsync(info.device),
             dbRef.Child("relevance").SetValueAsync(info.relevance),
+            dbRef.Child("stars").SetValueAsync(info.getStars()),
             dbRef.Child("date").SetValueAsync(info.date)
         };
 	}
 
     public void cancelCreate()
     {
+        loading = false;
         if (loginAction != null)
         {
             loginAction(false);

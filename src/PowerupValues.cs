@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public enum PowerupType { HP, MP }
+
+public class PowerupValues : MonoBehaviour
+{
+    public PowerupType type;
+}

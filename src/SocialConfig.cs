@@ -1,0 +1,4 @@
+public class SocialConfig
+{
+    public int pvpFilter;
+}

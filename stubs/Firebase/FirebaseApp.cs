@@ -1,0 +1,17 @@
+// Stand-in for the Firebase SDK (a server and sign-in service that is not rebuilt here).
+using System.Threading.Tasks;
+
+namespace Firebase;
+
+public enum DependencyStatus
+{
+    Available,
+    UnavailableOther
+}
+
+public static class FirebaseApp
+{
+    public static DependencyStatus CheckDependencies() => DependencyStatus.Available;
+
+    public static Task<DependencyStatus> FixDependenciesAsync() => Task.FromResult(DependencyStatus.Available);
+}
