@@ -9,6 +9,6 @@ public class BattleLog : MonoBehaviour
     public void show(string name, string effect, int type, int dp)
     {
         gameObject.SetActive(true);
-        text.text = (name + " " + effect).Trim() + ": " + dp + " " + TextLang.get(types[type]);
+        text.text = ((name + " " + effect).Trim() + ": " + dp + " " + TextLang.get(types[type])).Trim();
     }
 }
