@@ -15,18 +15,24 @@ public abstract class GameTest : IDisposable
 
     protected GameTest()
     {
-        Environment.SetEnvironmentVariable("GAME_SAVE_DIR", Directory.CreateTempSubdirectory().FullName);
-        Environment.SetEnvironmentVariable("GAME_DEVICE", "device-1");
-        Environment.SetEnvironmentVariable("FIREBASE_FILE", null);
+        Environment.SetEnvironmentVariable("FIREBASE_FILE", Path.Combine(Directory.CreateTempSubdirectory().FullName, "firebase.json"));
         Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER", null);
-        FirebaseDatabase.reset();
-        FirebaseAuth.DefaultInstance.SignOut();
         MultiplayerBattleManager.instance.active = false;
         UnityEngine.Random.InitState(7);
-        SecurePrefs.instance.preload(null, true);
         Player.instance.mp = 20;
         Console.SetOut(screen);
         Host.scene = Scene.build;
+        start("device-1", Directory.CreateTempSubdirectory().FullName);
+    }
+
+    // The game starts on a device with its local save; the database is the same server.
+    protected void start(string device, string saveDir)
+    {
+        Environment.SetEnvironmentVariable("GAME_DEVICE", device);
+        Environment.SetEnvironmentVariable("GAME_SAVE_DIR", saveDir);
+        FirebaseDatabase.reset();
+        FirebaseAuth.DefaultInstance.SignOut();
+        SecurePrefs.instance.preload(null, true);
         Host.load();
         step(0.1f);
     }

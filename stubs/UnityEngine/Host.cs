@@ -97,7 +97,7 @@ namespace UnityEngine
         // Tests: steps the stand-in's clock by frames.
         public static void step(float seconds)
         {
-            for (float t = 0; t < seconds; t += frameTime)
+            for (int frames = (int)Math.Round(seconds / frameTime); frames > 0; frames--)
             {
                 runFrame(frameTime);
             }
