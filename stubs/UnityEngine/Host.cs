@@ -76,10 +76,7 @@ namespace UnityEngine
                 }
                 now.ForEach(a => safe(a));
                 scheduler.runQueued();
-                if (frame != null)
-                {
-                    frame();
-                }
+                safe(() => frame?.Invoke());
                 foreach (MonoBehaviour b in behaviours.ToArray())
                 {
                     if (b.gameObject.activeSelf && behaviours.Contains(b))
@@ -89,7 +86,10 @@ namespace UnityEngine
                 }
                 foreach (Coroutine c in running)
                 {
-                    c.step();
+                    if (coroutines.Contains(c))
+                    {
+                        c.step();
+                    }
                 }
             });
         }
