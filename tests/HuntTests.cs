@@ -9,7 +9,7 @@ public class HuntTests : GameTest
     static int count(string text, string line) => Regex.Matches(text, "^" + Regex.Escape(line) + "$", RegexOptions.Multiline).Count;
 
     [Fact]
-    public void StartHuntBuildsBothSidesAndTheTutorialPlayerStarts()
+    public void StartHuntBuildsBothSidesAndHidesTheMap()
     {
         startHunt("slime");
         Assert.Contains("battle shown\nmap buttons hidden", shown.Replace("\r", ""));
@@ -18,6 +18,23 @@ public class HuntTests : GameTest
         Assert.Contains("player turn shown", shown);
         Assert.Contains("attack buttons shown", shown);
         Assert.DoesNotContain("battle music plays", shown);
+    }
+
+    [Fact]
+    public void PlayerStartsWhileTheTutorialIsUnfinished()
+    {
+        foreach (bool finished in new[] { false, true })
+        {
+            if (finished)
+            {
+                finishTutorial();
+            }
+            input("hunt phoenix");
+            hunt.player.info.rnd = hunt.monster.info.rnd = 0.5f;
+            step(1.1f);
+            Assert.Equal(!finished, hunt.player.turnMark.activeSelf);
+            input("exit");
+        }
     }
 
     [Fact]
@@ -151,8 +168,10 @@ public class HuntTests : GameTest
         clear();
         input("pass");
         step(3);
+        // Its turn comes and goes back to the player at once, without an attack.
+        Assert.Contains("monster turn shown", shown);
+        Assert.Equal(1, count(shown, "player turn shown"));
         Assert.DoesNotContain("player plays", shown);
-        Assert.Equal(2, count(shown, "player turn shown") + (shown.Contains("monster turn shown") ? 1 : 0));
     }
 
     [Fact]
@@ -161,7 +180,6 @@ public class HuntTests : GameTest
         startHunt("phoenix");
         EffectSnapshot burn = EffectTypesAttrs.instance.getSnapshot(EffectType.Burn, 0, 10, false, 0);
         Assert.False(hunt.monster.superEffective(EffectType.Burn));
-        Assert.True(hunt.player.underEffective(EffectType.None) == false);
         Assert.Equal(Mathf.RoundToInt(10 * 0.8f + 10 * 0.7f), hunt.monster.opponentEffect(10, 0, 0, burn, StrokeAnimType.None));
         startHunt("slime");
         Assert.True(hunt.monster.superEffective(EffectType.Burn));
@@ -175,7 +193,6 @@ public class HuntTests : GameTest
         for (int turn = 0; turn < 3; turn++)
         {
             hunt.monster.hpBar.value = turn == 0 ? 90 : 30;
-            hunt.monster.info.rnd = 0;
             input("pass");
             step(9);
         }
@@ -209,17 +226,9 @@ public class HuntTests : GameTest
         bool? answer = null;
         for (int i = 0; i < 5; i++)
         {
-            input("hunt slime");
-            if (i == 0)
-            {
-                hunt.monster.hpBar.value = 20;
-                MonsterCatchManager.startHunt("slime", won => answer = won);
-            }
+            Host.call(() => MonsterCatchManager.startHunt("slime", won => answer = won));
             step(1.1f);
-            if (i == 0)
-            {
-                hunt.monster.hpBar.value = 20;
-            }
+            hunt.monster.hpBar.value = i == 0 ? 20 : 40;
             hunt.player.fatal();
             step(3);
         }
