@@ -1,5 +1,3 @@
-using UnityEngine;
-
 public class Player
 {
     private static Player _instance;

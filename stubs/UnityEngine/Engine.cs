@@ -11,11 +11,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public class Object
-    {
-    }
-
-    public class GameObject : Object
+    public class GameObject
     {
         public string name;
         public Transform transform;
@@ -59,7 +55,7 @@ namespace UnityEngine
         }
     }
 
-    public class Component : Object
+    public class Component
     {
         public GameObject gameObject;
         public Transform transform => gameObject.transform;
@@ -173,7 +169,7 @@ namespace UnityEngine
     {
     }
 
-    public class TextAsset : Object
+    public class TextAsset
     {
         public string text;
     }
@@ -279,7 +275,6 @@ namespace UnityEngine
         public static float Clamp01(float t) => Clamp(t, 0f, 1f);
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
         public static int Max(int a, int b) => Math.Max(a, b);
-        public static float Max(float a, float b) => Math.Max(a, b);
     }
 
     public struct Vector3
@@ -306,7 +301,6 @@ namespace UnityEngine
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
         public override bool Equals(object o) => o is Vector3 v && v == this;
         public override int GetHashCode() => HashCode.Combine(x, y, z);
-        public override string ToString() => $"({x}, {y}, {z})";
     }
 
     // Settings of the stand-in (environment variables): GAME_DEVICE names this device,

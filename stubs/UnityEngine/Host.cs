@@ -62,7 +62,7 @@ namespace UnityEngine
             }
         }
 
-        public static void runFrame(float dt)
+        static void runFrame(float dt)
         {
             Time.advance(dt);
             Coroutine[] running = coroutines.ToArray();
