@@ -41,6 +41,9 @@ public class MultiplayerSocial : MonoBehaviour
     private float lastSave = Mathf.Infinity;
 
     private string uid;
+    // The one watcher of this device's account; static, so that a reloaded scene replaces it.
+    private static DatabaseReference deviceRef;
+    private static EventHandler<ValueChangedEventArgs> deviceChanged;
 
     private StorageReference dataRef;
     private StorageReference mapRef;
@@ -189,6 +192,10 @@ public class MultiplayerSocial : MonoBehaviour
     {
         this.uid = uid;
         SecurePrefs.instance.set("uid", uid, true);
+        if (deviceRef != null)
+        {
+            deviceRef.ValueChanged -= deviceChanged;
+        }
         if (!string.IsNullOrEmpty(uid))
         {
             try
@@ -196,7 +203,8 @@ public class MultiplayerSocial : MonoBehaviour
                 //watch user data. if other device is logged
                 //remove actual data
                 print("User is login in another device, remove actual data");
-                FirebaseDatabase.DefaultInstance.RootReference.Child("Users").Child(uid).Child("device").ValueChanged += delegate (object sender, ValueChangedEventArgs args)
+                deviceRef = FirebaseDatabase.DefaultInstance.RootReference.Child("Users").Child(uid).Child("device");
+                deviceChanged = delegate (object sender, ValueChangedEventArgs args)
                 {
                     print("Device changed");
                     FirebaseAuth auth = FirebaseAuth.DefaultInstance;
@@ -213,6 +221,7 @@ public class MultiplayerSocial : MonoBehaviour
                         }
                     }
                 };
+                deviceRef.ValueChanged += deviceChanged;
             }
             catch (Exception e)
             {
@@ -251,7 +260,7 @@ public class MultiplayerSocial : MonoBehaviour
 
 
         print("code: " + code + " low_name: " + name);
-        UnityWebRequest www = requestGet("Users/.json?orderBy=\"low_name\"&equalTo=\"" + name + "\"");
+        UnityWebRequest www = requestGet("Users/.json?orderBy=\"low_name\"&equalTo=" + Uri.EscapeDataString(JsonConvert.ToString(name)));
         if (www != null)
         {
             JToken dataObject = (JToken)JsonConvert.DeserializeObject(www.downloadHandler.text);
@@ -845,7 +854,7 @@ public class MultiplayerSocial : MonoBehaviour
 
     public bool hasNickName(string name)
     {
-        UnityWebRequest www = requestGet("Users/.json?orderBy=\"low_name\"&equalTo=\"" + name.ToLower() + "\"");
+        UnityWebRequest www = requestGet("Users/.json?orderBy=\"low_name\"&equalTo=" + Uri.EscapeDataString(JsonConvert.ToString(name.ToLower())));
         if (www != null)
         {
             JToken dataObject = (JToken)JsonConvert.DeserializeObject(www.downloadHandler.text);
@@ -868,7 +877,7 @@ public class MultiplayerSocial : MonoBehaviour
             }
         }
 
-        string url = "Users/.json?orderBy=\"low_name\"&startAt=\"" + name.ToLower() + "\"&endAt=\"" + name.ToLower() + "\\uf8ff\"&limitToFirst=100";
+        string url = "Users/.json?orderBy=\"low_name\"&startAt=" + Uri.EscapeDataString(JsonConvert.ToString(name.ToLower())) + "&endAt=" + Uri.EscapeDataString(JsonConvert.ToString(name.ToLower() + "\uf8ff")) + "&limitToFirst=100";
 
         if (sortMode == 2)
         {

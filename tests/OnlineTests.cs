@@ -161,6 +161,31 @@ public class OnlineTests : GameTest
     }
 
     [Fact]
+    public void RedeemingAnotherAccountStopsWatchingTheOldOne()
+    {
+        string saveDir = Environment.GetEnvironmentVariable("GAME_SAVE_DIR");
+        makePlayer("Bob");
+        string bob = uid;
+        start("device-2", Directory.CreateTempSubdirectory().FullName);
+        makePlayer("Carol");
+        Stars.instance.addStars(5, "test");
+        input("save");
+        input("code");
+        string code = shown.Substring(shown.LastIndexOf("Your code: ") + 11).Trim();
+        start("device-1", saveDir);
+        input("code");
+        input("redeem");
+        input("type " + code);
+        step(0.3f);
+        clear();
+        users.Child(bob).Child("device").SetValueAsync("device-3");
+        step(0.2f);
+        Assert.DoesNotContain("Your account was opened on another device", shown);
+        Assert.Equal("Carol", social.getNickName());
+        Assert.Equal(5, Stars.instance.get());
+    }
+
+    [Fact]
     public void PlayGamesLoginTakesTheAccountToANewDeviceAfterAsking()
     {
         Environment.SetEnvironmentVariable("PLAY_GAMES_PLAYER", "Alice");
