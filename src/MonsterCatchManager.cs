@@ -32,7 +32,7 @@ public class MonsterCatchManager : MonoBehaviour {
 	public Text winText;
 	public SoundFade lendMusic;
 	public float replayTimeout = 5;
-	private static MonsterCatchManager f;
+	private static MonsterCatchManager instance;
 	private int turns;
 	private int startTurn;
 	private int turn;
@@ -73,7 +73,7 @@ public class MonsterCatchManager : MonoBehaviour {
 
 
 	void Awake(){
-		f = this;
+		instance = this;
 	}
 	
 	// Update is called once per frame
@@ -145,7 +145,7 @@ public class MonsterCatchManager : MonoBehaviour {
 		if (BattleReplay.version >= replay.v){
 
 			//start hunt
-			f.replay = replay;
+			instance.replay = replay;
 			replay.StartReplay();
 			startHunt(replay.player,replay.monster,null);
 
@@ -190,43 +190,43 @@ public class MonsterCatchManager : MonoBehaviour {
 		
 		//pausar el juego, empezar la caza
 		Time.timeScale = 0.0f;
-		f.hunting = true;
+		instance.hunting = true;
 
 		//monster Name
-		f.monsterName = monsterInfo.monsterName;
+		instance.monsterName = monsterInfo.monsterName;
 
 		//monster Power
-		f.monsterPower = 1.0f;
-		f.monsterDamage = 1.0f;
-		f.boss = NPCS.instance.getBoss (monsterInfo.monsterName);
-		if (f.boss != null) {
-			f.monsterPower = f.boss.powerFactor;
-			f.monsterDamage = f.boss.damageFactor;
+		instance.monsterPower = 1.0f;
+		instance.monsterDamage = 1.0f;
+		instance.boss = NPCS.instance.getBoss (monsterInfo.monsterName);
+		if (instance.boss != null) {
+			instance.monsterPower = instance.boss.powerFactor;
+			instance.monsterDamage = instance.boss.damageFactor;
 		}
 
 		print(playerInfo.playerName+","+playerInfo.maxHP+","+playerInfo.playerSkin);
 		print(monsterInfo.playerName+","+monsterInfo.maxHP+","+monsterInfo.playerSkin);
 
-		f.playerInfo = playerInfo;
-		f.monsterInfo = monsterInfo;
+		instance.playerInfo = playerInfo;
+		instance.monsterInfo = monsterInfo;
 
-		if (f.boss != null && f.monsterInfo.isMonster) {
-			f.monsterInfo.specialName = f.boss.showName;
+		if (instance.boss != null && instance.monsterInfo.isMonster) {
+			instance.monsterInfo.specialName = instance.boss.showName;
 			// Boss HP is scaled here, before start builds the entities from monsterInfo.
-			f.monsterInfo.maxHP = Mathf.RoundToInt(f.monsterInfo.maxHP*f.boss.HPFactor);
+			instance.monsterInfo.maxHP = Mathf.RoundToInt(instance.monsterInfo.maxHP*instance.boss.HPFactor);
 		}
 
 		//start hunt
-		f.start();
+		instance.start();
 
 		//activar screen
-		f.screen.SetActive(true);
-		f.win.SetActive(false);
-		f.loose.SetActive(false);
-		f.record.SetActive(false);
+		instance.screen.SetActive(true);
+		instance.win.SetActive(false);
+		instance.loose.SetActive(false);
+		instance.record.SetActive(false);
 
 		//handle end
-		f.endAction = action;
+		instance.endAction = action;
 
 		//hide Buttons
 		MapScreen.hideButtons();
@@ -336,7 +336,7 @@ public class MonsterCatchManager : MonoBehaviour {
 	}
 
 	public static bool canUseAttack(){
-		return !f.attackUsed;
+		return !instance.attackUsed;
 	}
 
 	public void startAttack(bool primary = false){
@@ -374,10 +374,10 @@ public class MonsterCatchManager : MonoBehaviour {
 	}
 
 	public static void endAttack(){
-		if (f.attackView.activeSelf) {
+		if (instance.attackView.activeSelf) {
 			
-			f.corroutines.Add(f.subAttack());
-			f.StartCoroutine(f.corroutines[f.corroutines.Count - 1]);
+			instance.corroutines.Add(instance.subAttack());
+			instance.StartCoroutine(instance.corroutines[instance.corroutines.Count - 1]);
 
 		}
 	}
@@ -469,11 +469,11 @@ public class MonsterCatchManager : MonoBehaviour {
 
 	public static bool canUseSpell(string name){
 		Spell spell = Spells.instance.get(name);
-		return f.player.canUseEffect(spell.effect) && !f.spellUsed.ContainsKey(name) && f.player.canUseMP(spell.getMana());
+		return instance.player.canUseEffect(spell.effect) && !instance.spellUsed.ContainsKey(name) && instance.player.canUseMP(spell.getMana());
 	}
 
 	public static void useSpell(string name){
-		f._useSpell(name);
+		instance._useSpell(name);
 	}
 
 	private bool actionLocked(){
@@ -605,14 +605,13 @@ public class MonsterCatchManager : MonoBehaviour {
 		} else {
 
 			//no me puede tirar el mismo ataque 2 veces (como Sonic boom con 6 turnos cooldown)
-			MonsterSkill ss = skill;
 			// The cooldown is set one above the table value because endTurn lowers every entry by
 			// one at the end of this same turn. A cooldown of 6 therefore still reads 6 on the
 			// monster's next turn.
-			monsterSpellCooldown [ss.effect.ToString ()] = EffectTypesAttrs.instance.get (ss.effect).cooldown + 1; //+1 porque al final de cada turno se le resta uno, y recien tendria que incrementar para el final del turno
+			monsterSpellCooldown [skill.effect.ToString ()] = EffectTypesAttrs.instance.get (skill.effect).cooldown + 1; //+1 porque al final de cada turno se le resta uno, y recien tendria que incrementar para el final del turno
 
 			//poder de magia
-			EffectAttrs at = skill.effectLevel >= 0 ? EffectTypesAttrs.instance.get (ss.effect, ss.effectLevel, true) : skill.custom;
+			EffectAttrs at = skill.effectLevel >= 0 ? EffectTypesAttrs.instance.get (skill.effect, skill.effectLevel, true) : skill.custom;
 
 			//sacar accuracy FALHAR
 			type = 0;
@@ -621,10 +620,10 @@ public class MonsterCatchManager : MonoBehaviour {
 			}
 
 			//poder poder?
-			lastUsedEffect = ss.effect;
-			action (monster, player, TextLang.get("Monsters", ',', monsterValues.showName), 0, type, StrokeAnimType.None, Mathf.RoundToInt (monsterPower * ss.power), 
-				EffectTypesAttrs.instance.getSnapshot (ss.effect, at, ss.power, skill.effectLevel >= 0 ? skill.effectLevel : skill.anim), 
-				EffectTypesAttrs.instance.get (ss.effect).showName, 0);
+			lastUsedEffect = skill.effect;
+			action (monster, player, TextLang.get("Monsters", ',', monsterValues.showName), 0, type, StrokeAnimType.None, Mathf.RoundToInt (monsterPower * skill.power), 
+				EffectTypesAttrs.instance.getSnapshot (skill.effect, at, skill.power, skill.effectLevel >= 0 ? skill.effectLevel : skill.anim), 
+				EffectTypesAttrs.instance.get (skill.effect).showName, 0);
 
 		}
 
@@ -728,12 +727,12 @@ public class MonsterCatchManager : MonoBehaviour {
 			BattleEntity opponentO = (action.isSelf ? monster : player);
 		
 			//sacar si el ataque toma efecto o no
-			int tmp = 0;
+			int matchup = 0;
 			if (EffectTypesAttrs.instance.isOponentEffect(action.effect.e)){
 				if (opponentO.superEffective(action.effect.e)){
-					tmp = 1;
+					matchup = 1;
 				}else if (opponentO.underEffective(action.effect.e)){
-					tmp = 2;
+					matchup = 2;
 				}
 			}
 
@@ -758,7 +757,7 @@ public class MonsterCatchManager : MonoBehaviour {
 				}
 
 				if (EffectTypesAttrs.instance.isOponentEffect (action.effect.e)) {			
-					dp = opponentO.opponentEffect (action.pd, action.type, tmp, action.effect, action.strokeAnim);
+					dp = opponentO.opponentEffect (action.pd, action.type, matchup, action.effect, action.strokeAnim);
 					opponentO.addEffect(action.effect);
 				}
 				if (EffectTypesAttrs.instance.isSelfEffect (action.effect.e)) {
@@ -780,7 +779,7 @@ public class MonsterCatchManager : MonoBehaviour {
 	}
 
 	public static void doAction(BattleAction action){
-		f.actions.Enqueue(action);
+		instance.actions.Enqueue(action);
 	}
 
 	public void hideActions(){
@@ -936,7 +935,7 @@ public class MonsterCatchManager : MonoBehaviour {
 	}
 
 	public static void endHunt(bool win){
-		f._endHunt(win);
+		instance._endHunt(win);
 	}
 
 	public IEnumerator showEnd(){
@@ -1128,7 +1127,7 @@ public class MonsterCatchManager : MonoBehaviour {
 					if (loses >= 5 && ItemsAttrs.instance.countAvailables (ItemType.Weapon) == 1 && TutorialManager.isFinish () && SecurePrefs.instance.getInt("NeedWeapon",0,true) == 0) {
 						MsgManager.show (TextLang.get ("need_weapon"), MsgMode.Ask, null, delegate(bool yes) {
 							if (yes) {
-								MenuManager.instance.goDirect(((int)(ScreenManager.Screen.Shop))+","+((int)(ShopType.Swords))+","+((float)0));
+								MenuManager.instance.goDirect((int)ScreenManager.Screen.Shop+","+(int)ShopType.Swords+",0");
 							}
 						});
 
@@ -1171,27 +1170,27 @@ public class MonsterCatchManager : MonoBehaviour {
 	public static bool usePowerup(string name){
 
 		//verificar que se pueda usar un powerup
-		if (f.end || f.turn == 2 || MultiplayerBattleManager.instance.active) {
+		if (instance.end || instance.turn == 2 || MultiplayerBattleManager.instance.active) {
 			return false;
 		}
 
 		PowerupValues powerup = ItemsAttrs.instance.get(name).o.GetComponent<PowerupValues>();
 		switch (powerup.type) {
 			case PowerupType.HP:
-				if (f.player.fullHP()) {
+				if (instance.player.fullHP()) {
 					return false;
 				}
 				// The HP potion heals 30% of max HP and is refused when HP is already full. In
 				// that case false is returned and nothing is consumed.
-				f.player.cure(Mathf.RoundToInt(f.player.hpBar.maxValue * 0.3f));
-				f.potionSound.Play();
+				instance.player.cure(Mathf.RoundToInt(instance.player.hpBar.maxValue * 0.3f));
+				instance.potionSound.Play();
 				break;
 			case PowerupType.MP:
-				if (f.player.fullMP()) {
+				if (instance.player.fullMP()) {
 					return false;
 				}
-				f.player.restoreMP(f.player.mpBar.maxValue);
-				f.potionSound.Play();
+				instance.player.restoreMP(instance.player.mpBar.maxValue);
+				instance.potionSound.Play();
 				break;
 		}
 
@@ -1201,11 +1200,11 @@ public class MonsterCatchManager : MonoBehaviour {
 	}
 
 	public static BattleReplay getRecord(){
-		return f.recordReplay;
+		return instance.recordReplay;
 	}
 
 	public static MonsterValues getActualMonster(){
-		return MonsterAttrs.instance.get(f.monsterName);
+		return MonsterAttrs.instance.get(instance.monsterName);
 	}
 
 
