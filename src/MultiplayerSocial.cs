@@ -207,7 +207,6 @@ public class MultiplayerSocial : MonoBehaviour
                 deviceChanged = delegate (object sender, ValueChangedEventArgs args)
                 {
                     print("Device changed");
-                    FirebaseAuth auth = FirebaseAuth.DefaultInstance;
                     if (args.Snapshot != null && args.DatabaseError == null && args.Snapshot.Value != null)
                     {
                         string device = (string)args.Snapshot.Value;
@@ -276,10 +275,10 @@ public class MultiplayerSocial : MonoBehaviour
                 info = new PlayerInfo
                 {
                     uid = jobj.Name,
-                    name = (((jobj.Value)["name"]).ToString()),
-                    data_src = (((jobj.Value)["data_src"]).ToString()),
-                    relevance = (((jobj.Value)["relevance"]) == null ? 0 : ((int)((jobj.Value)["relevance"]))),
-                    date = (((jobj.Value)["date"]) == null ? 0 : ((int)((jobj.Value)["date"])))
+                    name = jobj.Value["name"].ToString(),
+                    data_src = jobj.Value["data_src"].ToString(),
+                    relevance = jobj.Value["relevance"] == null ? 0 : (int)jobj.Value["relevance"],
+                    date = jobj.Value["date"] == null ? 0 : (int)jobj.Value["date"]
                 };
             }
             print("uid: " + info.uid + " name: " + info.name);
@@ -371,11 +370,11 @@ public class MultiplayerSocial : MonoBehaviour
                 var credential =
                     Firebase.Auth.PlayGamesAuthProvider.GetCredential(authCode);
 
-                auth.SignInWithCredentialAsync(credential).ContinueWith(task0 =>
+                auth.SignInWithCredentialAsync(credential).ContinueWith(task =>
                 {
-                    if (task0.IsFaulted || task0.IsCanceled)
+                    if (task.IsFaulted || task.IsCanceled)
                     {
-                        print(task0.Exception.ToString());
+                        print(task.Exception.ToString());
                         loading = false;
 
                         if (showLoading)
@@ -389,7 +388,7 @@ public class MultiplayerSocial : MonoBehaviour
                     }
                     else
                     {
-                        FirebaseUser newUser = task0.Result;
+                        FirebaseUser newUser = task.Result;
                         loginUser(newUser);
                     }
                 });
@@ -440,7 +439,7 @@ public class MultiplayerSocial : MonoBehaviour
                     lowName = (task.Result != null && task.Result.HasChild("low_name")) ? (string)task.Result.Child("low_name").Value : newUser.DisplayName.ToLower(),
                     data_src = (task.Result != null && task.Result.HasChild("data_src")) ? (string)task.Result.Child("data_src").Value : FirebaseDatabase.DefaultInstance.RootReference.Child("UsersData").Push().Key,
                     device = ( task.Result!=null&& task.Result.HasChild("device")) ? (string)task.Result.Child("device").Value : SystemInfo.deviceUniqueIdentifier,
-                    relevance = Spaceships.instance.get() != null ? ((long)Spaceships.instance.get().calcAward()) : 0L,
+                    relevance = Spaceships.instance.get() != null ? Spaceships.instance.get().calcAward() : 0L,
 					date = (task.Result != null && task.Result.HasChild("date")) ? (long)task.Result.Child("date").Value : DateTime.Now.Subtract(DateTime.MinValue).Days
                 };
 
@@ -646,7 +645,7 @@ public class MultiplayerSocial : MonoBehaviour
                         lowName = !task.Result.HasChild("low_name") ? string.Empty : (string)task.Result.Child("low_name").Value,
                         data_src = !task.Result.HasChild("data_src") ? FirebaseDatabase.DefaultInstance.RootReference.Child("UsersData").Push().Key : (string)task.Result.Child("data_src").Value,
                         device = ( !task.Result.HasChild("device")) ? string.Empty : (string)task.Result.Child("device").Value,
-                        relevance = Spaceships.instance.get()!=null ? ((long)Spaceships.instance.get().calcAward()) : 0L,
+                        relevance = Spaceships.instance.get()!=null ? Spaceships.instance.get().calcAward() : 0L,
 						date = ( !task.Result.HasChild("date")) ? DateTime.Now.Subtract(DateTime.MinValue).Days : (long)task.Result.Child("date").Value
                     };
 
@@ -721,7 +720,7 @@ public class MultiplayerSocial : MonoBehaviour
         string REQUEST_STRING = "https://game-realtime-db.example/" + location;
         if (tk != string.Empty)
         {
-            REQUEST_STRING += "&auth=" + tk + string.Empty;
+            REQUEST_STRING += "&auth=" + tk;
         }
         print(REQUEST_STRING);
         UnityWebRequest www = UnityWebRequest.Get(REQUEST_STRING);
@@ -761,8 +760,7 @@ public class MultiplayerSocial : MonoBehaviour
         if (www != null)
         {
             print(www.downloadHandler.text);
-            JToken dataObject = (JToken)JsonConvert.DeserializeObject(www.downloadHandler.text);
-            return dataObject;
+            return (JToken)JsonConvert.DeserializeObject(www.downloadHandler.text);
         }
         return null;
     }
@@ -801,15 +799,15 @@ public class MultiplayerSocial : MonoBehaviour
             {
                 try
                 {
-                    if (version >= (long)((jobj.Value)["version"]))
+                    if (version >= (long)jobj.Value["version"])
                     {
                         records.Add(new RecordInfo
                         {
-                            date = DateTime.FromBinary((long)((jobj.Value)["date"])),
-                            data = Convert.FromBase64String((((jobj.Value)["data"]).ToString())),
-                            duration = (int)((long)((jobj.Value)["duration"]))
+                            date = DateTime.FromBinary((long)jobj.Value["date"]),
+                            data = Convert.FromBase64String(jobj.Value["data"].ToString()),
+                            duration = (int)(long)jobj.Value["duration"]
                         });
-                        print("Read: " + Convert.FromBase64String((((jobj.Value)["data"]).ToString())).Length);
+                        print("Read: " + Convert.FromBase64String(jobj.Value["data"].ToString()).Length);
                     }
 
                 }
@@ -903,10 +901,10 @@ public class MultiplayerSocial : MonoBehaviour
                 PlayerInfo info = new PlayerInfo
                 {
                     uid = jobj.Name,
-                    name = (((jobj.Value)["name"]).ToString()),
-                    data_src = (((jobj.Value)["data_src"]).ToString()),
-                    relevance = (((jobj.Value)["relevance"]) == null ? 0 : ((int)((jobj.Value)["relevance"]))),
-                    date = (((jobj.Value)["date"]) == null ? 0 : ((int)((jobj.Value)["date"])))
+                    name = jobj.Value["name"].ToString(),
+                    data_src = jobj.Value["data_src"].ToString(),
+                    relevance = jobj.Value["relevance"] == null ? 0 : (int)jobj.Value["relevance"],
+                    date = jobj.Value["date"] == null ? 0 : (int)jobj.Value["date"]
                 };
 
                 if (sortMode==1  && info.relevance == 0)
